@@ -1,0 +1,387 @@
+using MoreSlugcats;
+using RWCustom;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using System.Runtime.CompilerServices;
+using static MarceMasks.YourGraphicsClass;
+using static PlayerGraphics;
+
+namespace MarceMasks
+{
+    public static class YourGraphicsClass
+    {
+        public class YourGraphics
+        {
+            public int initialWhiskerIndex;
+            public bool isMarce = false;
+            public bool spritesReady = false;
+            /// <summary>
+            /// The three arrays below are sized from whiskCount when this object is created, so
+            /// whiskCount must not change after any PlayerGraphics has been seen.
+            /// </summary>
+            public Vector2[] whiskBasePos = new Vector2[MarceWhiskers.whiskCount];
+            public AxolotlScale[] whiskers = new AxolotlScale[MarceWhiskers.whiskCount];
+            public float[] backwardsFactors = new float[MarceWhiskers.whiskCount];
+            public string spriteName = "LizardScaleA3";
+            public string colorSpriteName = "LizardScaleB3";
+        }
+        /// <summary>
+        /// Keyed weakly on PlayerGraphics, so the extra data is dropped with the graphics object
+        /// and GetGraph creates it on first use.
+        /// </summary>
+        private static readonly ConditionalWeakTable<PlayerGraphics, YourGraphics> CWT = new ConditionalWeakTable<PlayerGraphics, YourGraphics>();
+        public static YourGraphics GetGraph(this PlayerGraphics player) =>
+    CWT.GetValue(player, _ => new YourGraphics());
+    }
+}
+
+namespace MarceMasks
+{
+    public class MarceWhiskers
+    {
+        public static int whiskCount = 4;
+        static readonly float[] tailThickChart = { 10.0f, 8.0f, 6.0f, 5.0f, 3.370f, 1.0f };
+        static readonly float[] tailThickChart2 = { 8.0f, 7.0f, 6.0f, 5.0f, 3.370f, 1.0f };
+        public static void Apply()
+        {
+            On.PlayerGraphics.ctor += PlayerGraphics_ctor;
+            On.PlayerGraphics.Update += PlayerGraphics_Update;
+
+            On.PlayerGraphics.InitiateSprites += PlayerGraphics_InitiateSprites;
+            On.PlayerGraphics.AddToContainer += PlayerGraphics_AddToContainer;
+            On.PlayerGraphics.DrawSprites += PlayerGraphics_DrawSprites;
+            On.PlayerGraphics.ApplyPalette += PlayerGraphics_ApplyPalette;
+        }
+        static void PlayerGraphics_ctor(On.PlayerGraphics.orig_ctor orig, PlayerGraphics self, PhysicalObject ow)
+        {
+            orig(self, ow);
+            // Gourmand, Watcher and (only without More Slugcats) Yellow, White and Red get the
+            // look by default; the Jolly Co-op check below can override this.
+            if (self.player.isGourmand || (!ModManager.MSC && (self.player.slugcatStats.name == SlugcatStats.Name.Yellow || self.player.slugcatStats.name == SlugcatStats.Name.White || self.player.slugcatStats.name == SlugcatStats.Name.Red) || self.player.slugcatStats.name == Watcher.WatcherEnums.SlugcatStatsName.Watcher))
+                self.GetGraph().isMarce = true;
+
+            // If any co-op player's name contains the word, only players whose own name contains
+            // it keep the look; a name match sets the flag even for slugcats not chosen above.
+            if (ModManager.JollyCoop && self.GetGraph().isMarce)
+            {
+                for (int j = 0; j < RWCustom.Custom.rainWorld.options.jollyPlayerOptionsArray.Length; j++)
+                {
+                    if (JollyCoop.JollyCustom.GetPlayerName(j).ToLower().Contains("marce"))
+                        self.GetGraph().isMarce = false;
+                }
+                if (JollyCoop.JollyCustom.GetPlayerName(self.player.playerState.playerNumber).ToLower().Contains("marce"))
+                    self.GetGraph().isMarce = true;
+            }
+
+            if (self.GetGraph().isMarce)
+            {
+                //Whiskers
+                for (int i = 0; i < whiskCount; i++)
+                {
+                    self.GetGraph().whiskers[i] = new AxolotlScale(self);
+                    // Indices below whiskCount / 2 sit on one side (x = 0.7) and the rest on the
+                    // other (x = -0.7); index 1 sits slightly higher than the others.
+                    self.GetGraph().whiskBasePos[i] = new Vector2(i < whiskCount / 2 ? 0.7f : -0.7f, 
+                        i == 1 ? 0.035f : 0.026f);
+                    self.GetGraph().backwardsFactors[i] = (i < 2 ? 0.064125806f : 0.16062498f);
+                    float num3 = 1.310689f;
+                    float num6 = 0.1542603f;
+                    float num7 = 0.9722961f;
+                    if (!(i < whiskCount / 2))
+                        num7 = 0.6056554f;
+                    // With whiskCount 4: num3 * num7 gives about 1.274 for the first pair, so Lerp
+                    // clamps length to 15; the second pair gets about 0.794, a length of about
+                    // 12.4.
+                    self.GetGraph().whiskers[i].length = Mathf.Lerp(2.5f, 15f, num3 * num7);
+                    // num6 * num3 is about 0.202, giving a width of about 0.76.
+                    self.GetGraph().whiskers[i].width = Mathf.Lerp(0.65f, 1.2f, num6 * num3);
+                }
+
+                // Replaces the tail with six segments; the tail mesh rebuilt in InitiateSprites
+                // and DMSTailRedraw both size and index from self.tail.Length.
+                self.tail = new TailSegment[6];
+                self.tail[0] = new TailSegment(self, 10, 4, null, 0.85f, 1, 1, true);
+                for (int i = 1; i < self.tail.Length; i++)
+                {
+                    if (self.player.isGourmand)
+                        self.tail[i] = new TailSegment(self, tailThickChart[i], 7.0f, self.tail[i - 1], 0.85f, 1f, 0.5f, true);
+                    else
+                        self.tail[i] = new TailSegment(self, tailThickChart2[i], 7.0f, self.tail[i - 1], 0.85f, 1f, 0.5f, true);
+                }
+                // The old tail segments are swapped out of bodyParts for the new ones, otherwise
+                // the base class would keep updating segments that are no longer drawn.
+                List<BodyPart> tmpBodyPart = self.bodyParts.ToList();
+                tmpBodyPart.RemoveAll(x => x is TailSegment);
+                tmpBodyPart.AddRange(self.tail);
+                self.bodyParts = tmpBodyPart.ToArray();
+            }
+        }
+        static void PlayerGraphics_Update(On.PlayerGraphics.orig_Update orig, PlayerGraphics self)
+        {
+            orig(self);
+            if (self.GetGraph().isMarce)
+            {
+                Vector2 head = self.player.bodyChunks[0].pos;
+                Vector2 neck = self.player.bodyChunks[1].pos;
+                for (int i = 0; i < whiskCount; i++)
+                {
+                    float num = 0.0f;
+                    float num2 = 90f;
+                    // num3 is the whisker's position within its side (0 or 1), and num4 spreads
+                    // the 90 degree fan across each side: 45 degrees per whisker.
+                    int num3 = i % (whiskCount / 2);
+                    float num4 = num2 / (whiskCount / 2);
+                    // head is a copy and is not reset each pass, so the x offsets build on each
+                    // other: -5, -10, -5, 0 for whiskers 0 to 3.
+                    if (!(i < whiskCount / 2))
+                        head.x = head.x + 5f;
+                    else
+                        head.x = head.x - 5f;
+                    Vector2 potentialMove = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), num3 * num4 - num2 / 2f + num + 90f);
+                    float num6 = RWCustom.Custom.VecToDeg(self.lookDirection);
+                    Vector2 vector2 = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), num3 * num4 - num2 / 2f + num);
+                    Vector2 a = Vector2.Lerp(vector2, RWCustom.Custom.DirVec(neck, head), Mathf.Abs(num6));
+                    // Every base y (0.026 or 0.035) is under 0.2, so this push always runs, close
+                    // to its full strength of 2.
+                    if (self.GetGraph().whiskBasePos[i].y < 0.2f)
+                    {
+                        a -= potentialMove * Mathf.Pow(Mathf.InverseLerp(0.2f, 0.0f, self.GetGraph().whiskBasePos[i].y), 2f) * 2f;
+                    }
+                    a = Vector2.Lerp(a, vector2, Mathf.Pow(self.GetGraph().backwardsFactors[i], 1f)).normalized;
+                    Vector2 vector3 = head + a * whiskCount;
+                    // Whiskers that drift more than half their length from the target are pulled
+                    // back to that distance, and the pull is also added to their velocity.
+                    if (!RWCustom.Custom.DistLess(self.GetGraph().whiskers[i].pos, vector3, self.GetGraph().whiskers[i].length / 2f))
+                    {
+                        Vector2 normalized2 = RWCustom.Custom.DirVec(self.GetGraph().whiskers[i].pos, vector3);
+                        float num7 = Vector2.Distance(self.GetGraph().whiskers[i].pos, vector3);
+                        float num8 = self.GetGraph().whiskers[i].length / 2f;
+                        AxolotlScale whisk1 = self.GetGraph().whiskers[i];
+                        whisk1.pos += normalized2 * (num7 - num8);
+                        AxolotlScale whisk2 = self.GetGraph().whiskers[i];
+                        whisk2.vel += normalized2 * (num7 - num8);
+                    }
+                    AxolotlScale whisk3 = self.GetGraph().whiskers[i];
+                    // Both Lerp weights are fixed, so this is a pull of at most 10 divided by
+                    // about 2.95, followed by damping of about 0.88 per frame.
+                    whisk3.vel += Vector2.ClampMagnitude(vector3 - self.GetGraph().whiskers[i].pos, 10f) / Mathf.Lerp(5f, 1.5f, 0.5873646f);
+                    AxolotlScale whisk4 = self.GetGraph().whiskers[i];
+                    whisk4.vel *= Mathf.Lerp(1f, 0.8f, 0.5873646f);
+                    self.GetGraph().whiskers[i].ConnectToPoint(head, self.GetGraph().whiskers[i].length, true, 0f, new Vector2(0f, 0f), 0f, 0f);
+                    self.GetGraph().whiskers[i].Update();
+                }
+            }
+           
+        }
+
+        static void PlayerGraphics_InitiateSprites(On.PlayerGraphics.orig_InitiateSprites orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+        {
+            // spritesReady stays false while orig runs, so the AddToContainer hook that orig calls
+            // skips whisker sprites that don't exist yet.
+            if (self.GetGraph().isMarce)
+                self.GetGraph().spritesReady = false;
+
+            orig(self, sLeaser, rCam);
+
+            if (self.GetGraph().isMarce)
+            {
+                // Whiskers
+                self.GetGraph().initialWhiskerIndex = sLeaser.sprites.Length;
+                Array.Resize(ref sLeaser.sprites, sLeaser.sprites.Length + whiskCount * 2);
+                for (int i = self.GetGraph().initialWhiskerIndex; i < self.GetGraph().initialWhiskerIndex + whiskCount * 2; ++i)
+                {
+                    var isColor = i >= self.GetGraph().initialWhiskerIndex + whiskCount;
+                    var index = i - (isColor ? whiskCount : 0);
+                    sLeaser.sprites[i] = new FSprite(isColor ? self.GetGraph().colorSpriteName : self.GetGraph().spriteName)
+                    {
+                        scaleY = 25f / Futile.atlasManager.GetElementWithName(self.GetGraph().spriteName).sourcePixelSize.y,
+                        scaleX = 0.75f * (index < self.GetGraph().initialWhiskerIndex + (whiskCount / 2) ? -1f : 1f),
+                        anchorY = 0.1f
+                    };
+                }
+                self.GetGraph().spritesReady = true;
+                // Called once more now that the whisker sprites exist and spritesReady is true, so
+                // they are added to the container.
+                self.AddToContainer(sLeaser, rCam, null);
+                // Sprite 2 is taken as the tail mesh. Each segment uses four vertices and four
+                // triangles, and one last triangle closes the tip.
+                TriangleMesh triMesh = (TriangleMesh)sLeaser.sprites[2];
+                TriangleMesh.Triangle[] triangles = new TriangleMesh.Triangle[(self.tail.Length - 1) * 4 + 1];
+                for (int k = 0; k < self.tail.Length - 1; k++)
+                {
+                    int num16 = k * 4;
+                    for (int num17 = 0; num17 < 4; num17++)
+                    {
+                        triangles[num16 + num17] = new TriangleMesh.Triangle(num16 + num17, num16 + num17 + 1, num16 + num17 + 2);
+                    }
+                }
+                triangles[(self.tail.Length - 1) * 4] = new TriangleMesh.Triangle((self.tail.Length - 1) * 4, (self.tail.Length - 1) * 4 + 1, (self.tail.Length - 1) * 4 + 2);
+                triMesh.triangles = triangles;
+                int num18 = 2;
+                for (int num19 = 0; num19 < triMesh.triangles.Length; num19++)
+                {
+                    if (triMesh.triangles[num19].a > num18)
+                    {
+                        num18 = triMesh.triangles[num19].a;
+                    }
+                    if (triMesh.triangles[num19].b > num18)
+                    {
+                        num18 = triMesh.triangles[num19].b;
+                    }
+                    if (triMesh.triangles[num19].c > num18)
+                    {
+                        num18 = triMesh.triangles[num19].c;
+                    }
+                }
+                // The vertex arrays are sized from the highest index any triangle uses, plus one,
+                // so that every triangle index is valid.
+                triMesh.vertices = new Vector2[num18 + 1];
+                triMesh.UVvertices = new Vector2[num18 + 1];
+                for (int num20 = 0; num20 < num18; num20++)
+                {
+                    triMesh.vertices[num20] = new Vector2(0f, 0f);
+                    triMesh.UVvertices[num20] = new Vector2(0f, 0f);
+                }
+                // Init is called again so the mesh takes the new triangle count.
+                triMesh.Init(FFacetType.Triangle, triMesh.element, triangles.Length);
+            }
+        }
+
+        static void PlayerGraphics_AddToContainer(On.PlayerGraphics.orig_AddToContainer orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+        {
+            orig(self, sLeaser, rCam, newContatiner);
+            if (self.GetGraph().isMarce)
+            {
+                if (self.GetGraph().spritesReady)
+                {
+                    FContainer container = rCam.ReturnFContainer("Midground");
+                    // Added in reverse order and each moved in front of sprite 3, which leaves
+                    // them in forward order, all just in front of the body.
+                    for (int num20 = self.GetGraph().initialWhiskerIndex + whiskCount * 2 - 1; num20 >= self.GetGraph().initialWhiskerIndex; num20--)
+                    {
+                        container.AddChild(sLeaser.sprites[num20]);
+                        sLeaser.sprites[num20].MoveInFrontOfOtherNode(sLeaser.sprites[3]);
+                    }
+                }
+            }
+        }
+
+        static void PlayerGraphics_DrawSprites(On.PlayerGraphics.orig_DrawSprites orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
+        {
+            orig(self, sLeaser, rCam, timeStacker, camPos);
+            if (self.GetGraph().isMarce)
+            {
+                {
+                    // Body
+                    ((FFacetElementNode)sLeaser.sprites[3]).element = Futile.atlasManager.GetElementWithName("MarceSprites_" + ((FFacetElementNode)sLeaser.sprites[3]).element.name);
+
+                    // Whiskers
+                    for (int num37 = self.GetGraph().initialWhiskerIndex; num37 < self.GetGraph().initialWhiskerIndex + whiskCount; num37++)
+                    {
+                        float num38 = 200f;
+                        // Anchored on sprite 9's screen position, converted to world space; each
+                        // side is moved 7 units sideways.
+                        Vector2 vector3 = new Vector2(sLeaser.sprites[9].x + camPos.x, sLeaser.sprites[9].y + camPos.y);
+                        if (num37 < self.GetGraph().initialWhiskerIndex + whiskCount / 2)
+                        {
+                            vector3.x -= 7f;
+                        }
+                        else
+                        {
+                            // The two sides use different rotation offsets, 200 and 145 degrees,
+                            // so that each fan points outward.
+                            num38 = 145f;
+                            vector3.x += 7f;
+                        }
+                        int num39 = num37 - self.GetGraph().initialWhiskerIndex;
+                        sLeaser.sprites[num37].x = vector3.x - camPos.x;
+                        sLeaser.sprites[num37].y = vector3.y - camPos.y;
+                        sLeaser.sprites[num37].rotation = num38 + RWCustom.Custom.AimFromOneVectorToAnother(vector3, Vector2.Lerp(self.GetGraph().whiskers[num39].lastPos, self.GetGraph().whiskers[num39].pos, timeStacker));
+                        // Color sprites sit exactly on their matching scale sprites, whiskCount
+                        // slots later.
+                        sLeaser.sprites[num37 + whiskCount].x = sLeaser.sprites[num37].x;
+                        sLeaser.sprites[num37 + whiskCount].y = sLeaser.sprites[num37].y;
+                        sLeaser.sprites[num37 + whiskCount].rotation = sLeaser.sprites[num37].rotation;
+                    }
+
+                    //Whole Tail
+                    DMSTailRedraw(self, sLeaser, rCam, timeStacker, camPos);
+                }
+            }
+            
+        }
+
+        public static void DMSTailRedraw(PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
+        {
+            TriangleMesh triMesh = (TriangleMesh)sLeaser.sprites[2];
+            float num40 = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * 3.1415927f * 2f);
+            float num = 1f - 0.2f * self.malnourished;
+            float num41 = self.tail[0].rad;
+            Vector2 vector4 = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
+            Vector2 vector5 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
+            if (self.player.aerobicLevel > 0.5f)
+            {
+                vector4 += RWCustom.Custom.DirVec(vector5, vector4) * Mathf.Lerp(-1f, 1f, num40) * Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel) * 0.5f;
+            }
+            // The tail starts a quarter of the way from the hip chunk toward the body chunk.
+            Vector2 vector6 = (vector5 * 3f + vector4) / 4f;
+            for (int num42 = 0; num42 < self.tail.Length; num42++)
+            {
+                Vector2 vector7 = Vector2.Lerp(self.tail[num42].lastPos, self.tail[num42].pos, timeStacker);
+                Vector2 a = vector7 - vector6;
+                Vector2 normalized = a.normalized;
+                Vector2 vector8 = RWCustom.Custom.PerpendicularVector(normalized);
+                // Neighbouring quads overlap by a fifth of the segment length; the root segment
+                // has no overlap.
+                float num43 = Vector2.Distance(vector7, vector6) / 5f;
+                if (num42 == 0)
+                {
+                    num43 = 0f;
+                }
+                triMesh.MoveVertice(num42 * 4, vector6 - vector8 * num41 * num + normalized * num43 - camPos);
+                triMesh.MoveVertice(num42 * 4 + 1, vector6 + vector8 * num41 * num + normalized * num43 - camPos);
+                // Every segment except the last gets a quad; the last one ends in a single tip
+                // vertex.
+                if (num42 < self.tail.Length - 1 && num42 * 4 + 3 < triMesh.vertices.Length)
+                {
+                    triMesh.MoveVertice(num42 * 4 + 2, vector7 - vector8 * self.tail[num42].StretchedRad * num - normalized * num43 - camPos);
+                    triMesh.MoveVertice(num42 * 4 + 3, vector7 + vector8 * self.tail[num42].StretchedRad * num - normalized * num43 - camPos);
+                }
+                else
+                {
+                    triMesh.MoveVertice(num42 * 4 + 2, vector7 - camPos);
+                }
+                num41 = self.tail[num42].StretchedRad;
+                vector6 = vector7;
+            }
+        }
+
+        private static void PlayerGraphics_ApplyPalette(On.PlayerGraphics.orig_ApplyPalette orig, PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)
+        {
+            orig(self, sLeaser, rCam, palette);
+            if (self.GetGraph().isMarce)
+            {
+                // The scale sprites take the body color from sprite 0, while the color sprites get
+                // a fixed pink that greys with malnourishment and shifts with hypothermia.
+                Color color = sLeaser.sprites[0].color;
+                Color color2 = new Color(0.9607843f, 0.27450982f, 1f);
+                if (self.malnourished > 0f)
+                {
+                    float t = self.player.Malnourished ? self.malnourished : Mathf.Max(0f, self.malnourished - 0.005f);
+                    color2 = Color.Lerp(color2, Color.gray, 0.4f * t);
+                }
+
+                color2 = self.HypothermiaColorBlend(color2);
+                for (int num20 = self.GetGraph().initialWhiskerIndex; num20 < self.GetGraph().initialWhiskerIndex + whiskCount; num20++)
+                {
+                    sLeaser.sprites[num20].color = color;
+                    sLeaser.sprites[num20 + whiskCount].color = color2;
+                }
+            }
+           
+        }
+
+    }
+}
