@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Runtime.CompilerServices;
-using VultureMask;
+using static VultureMask;
 
 /// <summary>
 /// Namespace-less counterpart of the graphics data. Its own table means each PlayerGraphics gets a

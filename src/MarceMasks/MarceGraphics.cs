@@ -64,7 +64,7 @@ namespace MarceMasks
 
             // If any co-op player's name contains the word, only players whose own name contains
             // it keep the look; a name match sets the flag even for slugcats not chosen above.
-            if (ModManager.JollyCoop && self.GetGraph().isMarce)
+            if (ModManager.JollyCoop)
             {
                 for (int j = 0; j < RWCustom.Custom.rainWorld.options.jollyPlayerOptionsArray.Length; j++)
                 {
@@ -123,18 +123,18 @@ namespace MarceMasks
             orig(self);
             if (self.GetGraph().isMarce)
             {
-                Vector2 head = self.player.bodyChunks[0].pos;
                 Vector2 neck = self.player.bodyChunks[1].pos;
                 for (int i = 0; i < whiskCount; i++)
                 {
+                    Vector2 head = self.player.bodyChunks[0].pos;
                     float num = 0.0f;
                     float num2 = 90f;
                     // num3 is the whisker's position within its side (0 or 1), and num4 spreads
                     // the 90 degree fan across each side: 45 degrees per whisker.
                     int num3 = i % (whiskCount / 2);
                     float num4 = num2 / (whiskCount / 2);
-                    // head is a copy and is not reset each pass, so the x offsets build on each
-                    // other: -5, -10, -5, 0 for whiskers 0 to 3.
+                    // head is read afresh for each whisker, so each side is offset 5 to its own
+                    // side: -5 for whiskers 0 and 1, +5 for whiskers 2 and 3.
                     if (!(i < whiskCount / 2))
                         head.x = head.x + 5f;
                     else

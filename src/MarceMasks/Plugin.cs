@@ -138,12 +138,12 @@ namespace MarceMasks
                     PlayerGraphics grabberGraph = grabber.graphicsModule as PlayerGraphics;
                     sLeaser.sprites[faceIndex].isVisible = true;
                     sLeaser.sprites[faceIndex].color = new Color(0.92156863f, 0.53333336f, 0.9137255f);
-                    sLeaser.sprites[faceIndex].element = Futile.atlasManager.GetElementWithName(YourGraphicsClass.GetMaskGraph(grabberGraph).elementName);
-                    sLeaser.sprites[faceIndex].SetPosition(YourGraphicsClass.GetMaskGraph(grabberGraph).position);
-                    sLeaser.sprites[faceIndex].SetAnchor(YourGraphicsClass.GetMaskGraph(grabberGraph).anchor);
-                    sLeaser.sprites[faceIndex].scaleX = YourGraphicsClass.GetMaskGraph(grabberGraph).xScale;
-                    sLeaser.sprites[faceIndex].scaleY = YourGraphicsClass.GetMaskGraph(grabberGraph).yScale;
-                    sLeaser.sprites[faceIndex].rotation = YourGraphicsClass.GetMaskGraph(grabberGraph).rotation;
+                    sLeaser.sprites[faceIndex].element = Futile.atlasManager.GetElementWithName(global::YourGraphicsClass.GetMaskGraph(grabberGraph).elementName);
+                    sLeaser.sprites[faceIndex].SetPosition(global::YourGraphicsClass.GetMaskGraph(grabberGraph).position);
+                    sLeaser.sprites[faceIndex].SetAnchor(global::YourGraphicsClass.GetMaskGraph(grabberGraph).anchor);
+                    sLeaser.sprites[faceIndex].scaleX = global::YourGraphicsClass.GetMaskGraph(grabberGraph).xScale;
+                    sLeaser.sprites[faceIndex].scaleY = global::YourGraphicsClass.GetMaskGraph(grabberGraph).yScale;
+                    sLeaser.sprites[faceIndex].rotation = global::YourGraphicsClass.GetMaskGraph(grabberGraph).rotation;
                     // Below 0.6 donned, the mask is still being lifted to the face, so the face
                     // stays hidden.
                     if ((self.attachedTo as VultureMask).donned < 0.6f) sLeaser.sprites[faceIndex].isVisible = false;
@@ -170,12 +170,12 @@ namespace MarceMasks
 
             // Sprite 9 of the player's leaser is copied every frame so the mask's face sprite can
             // mirror it. This depends on orig having already positioned it for the frame.
-            YourGraphicsClass.GetMaskGraph(self).elementName = sLeaser.sprites[9].element.name;
-            YourGraphicsClass.GetMaskGraph(self).position = sLeaser.sprites[9].GetPosition();
-            YourGraphicsClass.GetMaskGraph(self).anchor = sLeaser.sprites[9].GetAnchor();
-            YourGraphicsClass.GetMaskGraph(self).xScale = sLeaser.sprites[9].scaleX;
-            YourGraphicsClass.GetMaskGraph(self).yScale = sLeaser.sprites[9].scaleY;
-            YourGraphicsClass.GetMaskGraph(self).rotation = sLeaser.sprites[9].rotation;
+            global::YourGraphicsClass.GetMaskGraph(self).elementName = sLeaser.sprites[9].element.name;
+            global::YourGraphicsClass.GetMaskGraph(self).position = sLeaser.sprites[9].GetPosition();
+            global::YourGraphicsClass.GetMaskGraph(self).anchor = sLeaser.sprites[9].GetAnchor();
+            global::YourGraphicsClass.GetMaskGraph(self).xScale = sLeaser.sprites[9].scaleX;
+            global::YourGraphicsClass.GetMaskGraph(self).yScale = sLeaser.sprites[9].scaleY;
+            global::YourGraphicsClass.GetMaskGraph(self).rotation = sLeaser.sprites[9].rotation;
         }
 
         private void VultureMaskGraphics_InitiateSprites(On.MoreSlugcats.VultureMaskGraphics.orig_InitiateSprites orig, MoreSlugcats.VultureMaskGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
