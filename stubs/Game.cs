@@ -69,7 +69,6 @@ public class SlugcatStats
     {
         public readonly string value;
         public Name(string value) => this.value = value;
-        public override string ToString() => value;
         public static readonly Name White = new Name("White"), Yellow = new Name("Yellow"), Red = new Name("Red");
     }
 }
