@@ -114,7 +114,6 @@ public class TriangleMesh : FSprite
 
     public Triangle[] triangles;
     public Vector2[] vertices, UVvertices;
-    public int facetCount;
 
     // Takes as many vertices as the highest index any triangle uses, plus one.
     public TriangleMesh(string elementName, Triangle[] triangles) : base(elementName)
@@ -126,11 +125,8 @@ public class TriangleMesh : FSprite
         Init(FFacetType.Triangle, element, triangles.Length);
     }
 
-    public void Init(FFacetType facetType, FAtlasElement element, int numberOfFacetsNeeded)
-    {
-        this.element = element;
-        facetCount = numberOfFacetsNeeded;
-    }
+    // Nothing is drawn, so there are no facet buffers to size: only the element is taken.
+    public void Init(FFacetType facetType, FAtlasElement element, int numberOfFacetsNeeded) => this.element = element;
 
     public void MoveVertice(int vertice, Vector2 newPos) => vertices[vertice] = newPos;
 }
