@@ -243,13 +243,16 @@ public class MarceMaskTests
     [Fact]
     public void A_marked_mask_worn_by_the_player_draws_as_MarceMask_front_on_with_the_face()
     {
-        RoomCamera.SpriteLeaser unmarked = Sprites(Mask());
+        VultureMask plain = Mask();
+        RoomCamera.SpriteLeaser unmarked = Sprites(plain);
         Assert.Equal(6, unmarked.sprites.Length);
         Assert.All(unmarked.sprites.Skip(4), sprite =>
         {
             Assert.False(sprite.isVisible);
             Assert.Same(camera.ReturnFContainer("Items"), sprite.container);
         });
+        plain.maskGfx.AddToContainer(unmarked, camera, camera.ReturnFContainer("Foreground"));
+        Assert.All(unmarked.sprites, sprite => Assert.Same(camera.ReturnFContainer("Foreground"), sprite.container));
 
         RoomCamera.SpriteLeaser maskSprites = DrawnTwice(MarkedMask(Slugcat(Gourmand).player), 1f);
 

@@ -202,18 +202,17 @@ namespace MarceMasks
         }
         private void VultureMaskGraphics_AddToContainer(On.MoreSlugcats.VultureMaskGraphics.orig_AddToContainer orig, MoreSlugcats.VultureMaskGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
         {
-            // The length check means the extra sprites are only added to the Items container when
-            // InitiateSprites actually appended them. Scavenger king masks are skipped, matching
-            // the condition there.
+            // The length check means the extra sprites are only added to the requested container
+            // (Items when none is given) when InitiateSprites actually appended them. Scavenger
+            // king masks are skipped, matching the condition there.
             if (self.attachedTo is VultureMask && sLeaser.sprites.Length > self.BaseTotalSprites && !(self.attachedTo as VultureMask).AbstrMsk.scavKing)
             {
-                newContatiner = rCam.ReturnFContainer("Items");
+                newContatiner = newContatiner ?? rCam.ReturnFContainer("Items");
                 newContatiner.AddChild(sLeaser.sprites[self.BaseTotalSprites]);
                 newContatiner.AddChild(sLeaser.sprites[self.BaseTotalSprites + 1]);
             }
 
-            // Passes null rather than the incoming container.
-            orig(self, sLeaser, rCam, null);
+            orig(self, sLeaser, rCam, newContatiner);
         }
     }
 }
