@@ -28,8 +28,6 @@ namespace MarceMasks
         }
         private void Player_GrabUpdate(On.Player.orig_GrabUpdate orig, Player self, bool eu)
         {
-            VultureMask tempMask;
-
             orig(self, eu);
             // Every grasp is checked, so a Gourmand holding two unmarked masks marks both on the
             // same press.
@@ -37,11 +35,10 @@ namespace MarceMasks
             {
                 // Pick-up must be down this frame and up last frame, so holding the button fires
                 // only once. Marked and scavenger king masks are excluded.
-                if (self.isGourmand && self.grasps[i] != null && self.grasps[i].grabbed is VultureMask tempMask2
-                    && !YourMaskClass.MaskData(tempMask2.AbstrMsk).isMarced && !tempMask2.AbstrMsk.scavKing && self.input[0].pckp && !self.input[1].pckp)
+                if (self.isGourmand && self.grasps[i] != null && self.grasps[i].grabbed is VultureMask mask
+                    && !YourMaskClass.MaskData(mask.AbstrMsk).isMarced && !mask.AbstrMsk.scavKing && self.input[0].pckp && !self.input[1].pckp)
                 {
-                    tempMask = (VultureMask)self.grasps[i].grabbed;
-                    Marcify(tempMask.maskGfx);
+                    Marcify(mask.maskGfx);
                     self.room?.PlaySound(SoundID.SS_AI_Give_The_Mark_Boom, 0f, 0.35f, 1f);
                 }
             }
