@@ -158,17 +158,13 @@ namespace MarceMasks
                         Vector2 normalized2 = RWCustom.Custom.DirVec(self.GetGraph().whiskers[i].pos, vector3);
                         float num7 = Vector2.Distance(self.GetGraph().whiskers[i].pos, vector3);
                         float num8 = self.GetGraph().whiskers[i].length / 2f;
-                        AxolotlScale whisk1 = self.GetGraph().whiskers[i];
-                        whisk1.pos += normalized2 * (num7 - num8);
-                        AxolotlScale whisk2 = self.GetGraph().whiskers[i];
-                        whisk2.vel += normalized2 * (num7 - num8);
+                        self.GetGraph().whiskers[i].pos += normalized2 * (num7 - num8);
+                        self.GetGraph().whiskers[i].vel += normalized2 * (num7 - num8);
                     }
-                    AxolotlScale whisk3 = self.GetGraph().whiskers[i];
                     // Both Lerp weights are fixed, so this is a pull of at most 10 divided by
                     // about 2.95, followed by damping of about 0.88 per frame.
-                    whisk3.vel += Vector2.ClampMagnitude(vector3 - self.GetGraph().whiskers[i].pos, 10f) / Mathf.Lerp(5f, 1.5f, 0.5873646f);
-                    AxolotlScale whisk4 = self.GetGraph().whiskers[i];
-                    whisk4.vel *= Mathf.Lerp(1f, 0.8f, 0.5873646f);
+                    self.GetGraph().whiskers[i].vel += Vector2.ClampMagnitude(vector3 - self.GetGraph().whiskers[i].pos, 10f) / Mathf.Lerp(5f, 1.5f, 0.5873646f);
+                    self.GetGraph().whiskers[i].vel *= Mathf.Lerp(1f, 0.8f, 0.5873646f);
                     self.GetGraph().whiskers[i].ConnectToPoint(head, self.GetGraph().whiskers[i].length, true, 0f, new Vector2(0f, 0f), 0f, 0f);
                     self.GetGraph().whiskers[i].Update();
                 }
@@ -275,7 +271,7 @@ namespace MarceMasks
             {
                 {
                     // Body
-                    ((FFacetElementNode)sLeaser.sprites[3]).element = Futile.atlasManager.GetElementWithName("MarceSprites_" + ((FFacetElementNode)sLeaser.sprites[3]).element.name);
+                    sLeaser.sprites[3].element = Futile.atlasManager.GetElementWithName("MarceSprites_" + sLeaser.sprites[3].element.name);
 
                     // Whiskers
                     for (int num37 = self.GetGraph().initialWhiskerIndex; num37 < self.GetGraph().initialWhiskerIndex + whiskCount; num37++)
