@@ -312,7 +312,7 @@ namespace MarceMasks
         public static void DMSTailRedraw(PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
         {
             TriangleMesh triMesh = (TriangleMesh)sLeaser.sprites[2];
-            float num40 = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * 3.1415927f * 2f);
+            float num40 = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * Mathf.PI * 2f);
             float num = 1f - 0.2f * self.malnourished;
             float num41 = self.tail[0].rad;
             Vector2 vector4 = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
