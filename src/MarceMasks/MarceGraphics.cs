@@ -86,17 +86,17 @@ namespace MarceMasks
                     self.GetGraph().whiskBasePos[i] = new Vector2(i < whiskCount / 2 ? 0.7f : -0.7f, 
                         i == 1 ? 0.035f : 0.026f);
                     self.GetGraph().backwardsFactors[i] = (i < 2 ? 0.064125806f : 0.16062498f);
-                    float num3 = 1.310689f;
-                    float num6 = 0.1542603f;
-                    float num7 = 0.9722961f;
+                    float sizeFactor = 1.310689f;
+                    float widthFactor = 0.1542603f;
+                    float lengthFactor = 0.9722961f;
                     if (!(i < whiskCount / 2))
-                        num7 = 0.6056554f;
-                    // With whiskCount 4: num3 * num7 gives about 1.274 for the first pair, so Lerp
-                    // clamps length to 15; the second pair gets about 0.794, a length of about
-                    // 12.4.
-                    self.GetGraph().whiskers[i].length = Mathf.Lerp(2.5f, 15f, num3 * num7);
-                    // num6 * num3 is about 0.202, giving a width of about 0.76.
-                    self.GetGraph().whiskers[i].width = Mathf.Lerp(0.65f, 1.2f, num6 * num3);
+                        lengthFactor = 0.6056554f;
+                    // With whiskCount 4: sizeFactor * lengthFactor gives about 1.274 for the first
+                    // pair, so Lerp clamps length to 15; the second pair gets about 0.794, a length
+                    // of about 12.4.
+                    self.GetGraph().whiskers[i].length = Mathf.Lerp(2.5f, 15f, sizeFactor * lengthFactor);
+                    // widthFactor * sizeFactor is about 0.202, giving a width of about 0.76.
+                    self.GetGraph().whiskers[i].width = Mathf.Lerp(0.65f, 1.2f, widthFactor * sizeFactor);
                 }
 
                 // Replaces the tail with six segments; the tail mesh rebuilt in InitiateSprites
