@@ -127,43 +127,43 @@ namespace MarceMasks
                 for (int i = 0; i < whiskCount; i++)
                 {
                     Vector2 head = self.player.bodyChunks[0].pos;
-                    float num = 0.0f;
-                    float num2 = 90f;
-                    // num3 is the whisker's position within its side (0 or 1), and num4 spreads
-                    // the 90 degree fan across each side: 45 degrees per whisker.
-                    int num3 = i % (whiskCount / 2);
-                    float num4 = num2 / (whiskCount / 2);
+                    float angleOffset = 0.0f;
+                    float fanAngle = 90f;
+                    // sideIndex is the whisker's position within its side (0 or 1), and angleStep
+                    // spreads the 90 degree fan across each side: 45 degrees per whisker.
+                    int sideIndex = i % (whiskCount / 2);
+                    float angleStep = fanAngle / (whiskCount / 2);
                     // head is read afresh for each whisker, so each side is offset 5 to its own
                     // side: -5 for whiskers 0 and 1, +5 for whiskers 2 and 3.
                     if (!(i < whiskCount / 2))
                         head.x = head.x + 5f;
                     else
                         head.x = head.x - 5f;
-                    Vector2 potentialMove = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), num3 * num4 - num2 / 2f + num + 90f);
-                    float num6 = RWCustom.Custom.VecToDeg(self.lookDirection);
-                    Vector2 vector2 = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), num3 * num4 - num2 / 2f + num);
-                    Vector2 a = Vector2.Lerp(vector2, RWCustom.Custom.DirVec(neck, head), Mathf.Abs(num6));
+                    Vector2 potentialMove = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), sideIndex * angleStep - fanAngle / 2f + angleOffset + 90f);
+                    float lookAngle = RWCustom.Custom.VecToDeg(self.lookDirection);
+                    Vector2 fanDirection = RWCustom.Custom.rotateVectorDeg(RWCustom.Custom.DegToVec(0.0f), sideIndex * angleStep - fanAngle / 2f + angleOffset);
+                    Vector2 direction = Vector2.Lerp(fanDirection, RWCustom.Custom.DirVec(neck, head), Mathf.Abs(lookAngle));
                     // Every base y (0.026 or 0.035) is under 0.2, so this push always runs, close
                     // to its full strength of 2.
                     if (self.GetGraph().whiskBasePos[i].y < 0.2f)
                     {
-                        a -= potentialMove * Mathf.Pow(Mathf.InverseLerp(0.2f, 0.0f, self.GetGraph().whiskBasePos[i].y), 2f) * 2f;
+                        direction -= potentialMove * Mathf.Pow(Mathf.InverseLerp(0.2f, 0.0f, self.GetGraph().whiskBasePos[i].y), 2f) * 2f;
                     }
-                    a = Vector2.Lerp(a, vector2, Mathf.Pow(self.GetGraph().backwardsFactors[i], 1f)).normalized;
-                    Vector2 vector3 = head + a * whiskCount;
+                    direction = Vector2.Lerp(direction, fanDirection, Mathf.Pow(self.GetGraph().backwardsFactors[i], 1f)).normalized;
+                    Vector2 target = head + direction * whiskCount;
                     // Whiskers that drift more than half their length from the target are pulled
                     // back to that distance, and the pull is also added to their velocity.
-                    if (!RWCustom.Custom.DistLess(self.GetGraph().whiskers[i].pos, vector3, self.GetGraph().whiskers[i].length / 2f))
+                    if (!RWCustom.Custom.DistLess(self.GetGraph().whiskers[i].pos, target, self.GetGraph().whiskers[i].length / 2f))
                     {
-                        Vector2 normalized2 = RWCustom.Custom.DirVec(self.GetGraph().whiskers[i].pos, vector3);
-                        float num7 = Vector2.Distance(self.GetGraph().whiskers[i].pos, vector3);
-                        float num8 = self.GetGraph().whiskers[i].length / 2f;
-                        self.GetGraph().whiskers[i].pos += normalized2 * (num7 - num8);
-                        self.GetGraph().whiskers[i].vel += normalized2 * (num7 - num8);
+                        Vector2 pullDirection = RWCustom.Custom.DirVec(self.GetGraph().whiskers[i].pos, target);
+                        float distance = Vector2.Distance(self.GetGraph().whiskers[i].pos, target);
+                        float maxDistance = self.GetGraph().whiskers[i].length / 2f;
+                        self.GetGraph().whiskers[i].pos += pullDirection * (distance - maxDistance);
+                        self.GetGraph().whiskers[i].vel += pullDirection * (distance - maxDistance);
                     }
                     // Both Lerp weights are fixed, so this is a pull of at most 10 divided by
                     // about 2.95, followed by damping of about 0.88 per frame.
-                    self.GetGraph().whiskers[i].vel += Vector2.ClampMagnitude(vector3 - self.GetGraph().whiskers[i].pos, 10f) / Mathf.Lerp(5f, 1.5f, 0.5873646f);
+                    self.GetGraph().whiskers[i].vel += Vector2.ClampMagnitude(target - self.GetGraph().whiskers[i].pos, 10f) / Mathf.Lerp(5f, 1.5f, 0.5873646f);
                     self.GetGraph().whiskers[i].vel *= Mathf.Lerp(1f, 0.8f, 0.5873646f);
                     self.GetGraph().whiskers[i].ConnectToPoint(head, self.GetGraph().whiskers[i].length, true, 0f, new Vector2(0f, 0f), 0f, 0f);
                     self.GetGraph().whiskers[i].Update();
