@@ -207,38 +207,38 @@ namespace MarceMasks
                 TriangleMesh.Triangle[] triangles = new TriangleMesh.Triangle[(self.tail.Length - 1) * 4 + 1];
                 for (int k = 0; k < self.tail.Length - 1; k++)
                 {
-                    int num16 = k * 4;
-                    for (int num17 = 0; num17 < 4; num17++)
+                    int firstVertex = k * 4;
+                    for (int j = 0; j < 4; j++)
                     {
-                        triangles[num16 + num17] = new TriangleMesh.Triangle(num16 + num17, num16 + num17 + 1, num16 + num17 + 2);
+                        triangles[firstVertex + j] = new TriangleMesh.Triangle(firstVertex + j, firstVertex + j + 1, firstVertex + j + 2);
                     }
                 }
                 triangles[(self.tail.Length - 1) * 4] = new TriangleMesh.Triangle((self.tail.Length - 1) * 4, (self.tail.Length - 1) * 4 + 1, (self.tail.Length - 1) * 4 + 2);
                 triMesh.triangles = triangles;
-                int num18 = 2;
-                for (int num19 = 0; num19 < triMesh.triangles.Length; num19++)
+                int highestIndex = 2;
+                for (int t = 0; t < triMesh.triangles.Length; t++)
                 {
-                    if (triMesh.triangles[num19].a > num18)
+                    if (triMesh.triangles[t].a > highestIndex)
                     {
-                        num18 = triMesh.triangles[num19].a;
+                        highestIndex = triMesh.triangles[t].a;
                     }
-                    if (triMesh.triangles[num19].b > num18)
+                    if (triMesh.triangles[t].b > highestIndex)
                     {
-                        num18 = triMesh.triangles[num19].b;
+                        highestIndex = triMesh.triangles[t].b;
                     }
-                    if (triMesh.triangles[num19].c > num18)
+                    if (triMesh.triangles[t].c > highestIndex)
                     {
-                        num18 = triMesh.triangles[num19].c;
+                        highestIndex = triMesh.triangles[t].c;
                     }
                 }
                 // The vertex arrays are sized from the highest index any triangle uses, plus one,
                 // so that every triangle index is valid.
-                triMesh.vertices = new Vector2[num18 + 1];
-                triMesh.UVvertices = new Vector2[num18 + 1];
-                for (int num20 = 0; num20 < num18; num20++)
+                triMesh.vertices = new Vector2[highestIndex + 1];
+                triMesh.UVvertices = new Vector2[highestIndex + 1];
+                for (int v = 0; v < highestIndex; v++)
                 {
-                    triMesh.vertices[num20] = new Vector2(0f, 0f);
-                    triMesh.UVvertices[num20] = new Vector2(0f, 0f);
+                    triMesh.vertices[v] = new Vector2(0f, 0f);
+                    triMesh.UVvertices[v] = new Vector2(0f, 0f);
                 }
                 // Init is called again so the mesh takes the new triangle count.
                 triMesh.Init(FFacetType.Triangle, triMesh.element, triangles.Length);
@@ -255,10 +255,10 @@ namespace MarceMasks
                     FContainer container = rCam.ReturnFContainer("Midground");
                     // Added in reverse order and each moved in front of sprite 3, which leaves
                     // them in forward order, all just in front of the body.
-                    for (int num20 = self.GetGraph().initialWhiskerIndex + whiskCount * 2 - 1; num20 >= self.GetGraph().initialWhiskerIndex; num20--)
+                    for (int i = self.GetGraph().initialWhiskerIndex + whiskCount * 2 - 1; i >= self.GetGraph().initialWhiskerIndex; i--)
                     {
-                        container.AddChild(sLeaser.sprites[num20]);
-                        sLeaser.sprites[num20].MoveInFrontOfOtherNode(sLeaser.sprites[3]);
+                        container.AddChild(sLeaser.sprites[i]);
+                        sLeaser.sprites[i].MoveInFrontOfOtherNode(sLeaser.sprites[3]);
                     }
                 }
             }
@@ -274,32 +274,32 @@ namespace MarceMasks
                     sLeaser.sprites[3].element = Futile.atlasManager.GetElementWithName("MarceSprites_" + sLeaser.sprites[3].element.name);
 
                     // Whiskers
-                    for (int num37 = self.GetGraph().initialWhiskerIndex; num37 < self.GetGraph().initialWhiskerIndex + whiskCount; num37++)
+                    for (int i = self.GetGraph().initialWhiskerIndex; i < self.GetGraph().initialWhiskerIndex + whiskCount; i++)
                     {
-                        float num38 = 200f;
+                        float rotationOffset = 200f;
                         // Anchored on sprite 9's screen position, converted to world space; each
                         // side is moved 7 units sideways.
-                        Vector2 vector3 = new Vector2(sLeaser.sprites[9].x + camPos.x, sLeaser.sprites[9].y + camPos.y);
-                        if (num37 < self.GetGraph().initialWhiskerIndex + whiskCount / 2)
+                        Vector2 root = new Vector2(sLeaser.sprites[9].x + camPos.x, sLeaser.sprites[9].y + camPos.y);
+                        if (i < self.GetGraph().initialWhiskerIndex + whiskCount / 2)
                         {
-                            vector3.x -= 7f;
+                            root.x -= 7f;
                         }
                         else
                         {
                             // The two sides use different rotation offsets, 200 and 145 degrees,
                             // so that each fan points outward.
-                            num38 = 145f;
-                            vector3.x += 7f;
+                            rotationOffset = 145f;
+                            root.x += 7f;
                         }
-                        int num39 = num37 - self.GetGraph().initialWhiskerIndex;
-                        sLeaser.sprites[num37].x = vector3.x - camPos.x;
-                        sLeaser.sprites[num37].y = vector3.y - camPos.y;
-                        sLeaser.sprites[num37].rotation = num38 + RWCustom.Custom.AimFromOneVectorToAnother(vector3, Vector2.Lerp(self.GetGraph().whiskers[num39].lastPos, self.GetGraph().whiskers[num39].pos, timeStacker));
+                        int whisker = i - self.GetGraph().initialWhiskerIndex;
+                        sLeaser.sprites[i].x = root.x - camPos.x;
+                        sLeaser.sprites[i].y = root.y - camPos.y;
+                        sLeaser.sprites[i].rotation = rotationOffset + RWCustom.Custom.AimFromOneVectorToAnother(root, Vector2.Lerp(self.GetGraph().whiskers[whisker].lastPos, self.GetGraph().whiskers[whisker].pos, timeStacker));
                         // Color sprites sit exactly on their matching scale sprites, whiskCount
                         // slots later.
-                        sLeaser.sprites[num37 + whiskCount].x = sLeaser.sprites[num37].x;
-                        sLeaser.sprites[num37 + whiskCount].y = sLeaser.sprites[num37].y;
-                        sLeaser.sprites[num37 + whiskCount].rotation = sLeaser.sprites[num37].rotation;
+                        sLeaser.sprites[i + whiskCount].x = sLeaser.sprites[i].x;
+                        sLeaser.sprites[i + whiskCount].y = sLeaser.sprites[i].y;
+                        sLeaser.sprites[i + whiskCount].rotation = sLeaser.sprites[i].rotation;
                     }
 
                     //Whole Tail
@@ -361,19 +361,19 @@ namespace MarceMasks
             {
                 // The scale sprites take the body color from sprite 0, while the color sprites get
                 // a fixed pink that greys with malnourishment and shifts with hypothermia.
-                Color color = sLeaser.sprites[0].color;
-                Color color2 = new Color(0.9607843f, 0.27450982f, 1f);
+                Color bodyColor = sLeaser.sprites[0].color;
+                Color pinkColor = new Color(0.9607843f, 0.27450982f, 1f);
                 if (self.malnourished > 0f)
                 {
                     float t = self.player.Malnourished ? self.malnourished : Mathf.Max(0f, self.malnourished - 0.005f);
-                    color2 = Color.Lerp(color2, Color.gray, 0.4f * t);
+                    pinkColor = Color.Lerp(pinkColor, Color.gray, 0.4f * t);
                 }
 
-                color2 = self.HypothermiaColorBlend(color2);
-                for (int num20 = self.GetGraph().initialWhiskerIndex; num20 < self.GetGraph().initialWhiskerIndex + whiskCount; num20++)
+                pinkColor = self.HypothermiaColorBlend(pinkColor);
+                for (int i = self.GetGraph().initialWhiskerIndex; i < self.GetGraph().initialWhiskerIndex + whiskCount; i++)
                 {
-                    sLeaser.sprites[num20].color = color;
-                    sLeaser.sprites[num20 + whiskCount].color = color2;
+                    sLeaser.sprites[i].color = bodyColor;
+                    sLeaser.sprites[i + whiskCount].color = pinkColor;
                 }
             }
            
