@@ -312,45 +312,44 @@ namespace MarceMasks
         public static void DMSTailRedraw(PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
         {
             TriangleMesh triMesh = (TriangleMesh)sLeaser.sprites[2];
-            float num40 = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * Mathf.PI * 2f);
-            float num = 1f - 0.2f * self.malnourished;
-            float num41 = self.tail[0].rad;
-            Vector2 vector4 = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
-            Vector2 vector5 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
+            float breath = 0.5f + 0.5f * Mathf.Sin(Mathf.Lerp(self.lastBreath, self.breath, timeStacker) * Mathf.PI * 2f);
+            float radiusFactor = 1f - 0.2f * self.malnourished;
+            float radius = self.tail[0].rad;
+            Vector2 bodyPos = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
+            Vector2 hipPos = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
             if (self.player.aerobicLevel > 0.5f)
             {
-                vector4 += RWCustom.Custom.DirVec(vector5, vector4) * Mathf.Lerp(-1f, 1f, num40) * Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel) * 0.5f;
+                bodyPos += RWCustom.Custom.DirVec(hipPos, bodyPos) * Mathf.Lerp(-1f, 1f, breath) * Mathf.InverseLerp(0.5f, 1f, self.player.aerobicLevel) * 0.5f;
             }
             // The tail starts a quarter of the way from the hip chunk toward the body chunk.
-            Vector2 vector6 = (vector5 * 3f + vector4) / 4f;
-            for (int num42 = 0; num42 < self.tail.Length; num42++)
+            Vector2 segmentStart = (hipPos * 3f + bodyPos) / 4f;
+            for (int segment = 0; segment < self.tail.Length; segment++)
             {
-                Vector2 vector7 = Vector2.Lerp(self.tail[num42].lastPos, self.tail[num42].pos, timeStacker);
-                Vector2 a = vector7 - vector6;
-                Vector2 normalized = a.normalized;
-                Vector2 vector8 = RWCustom.Custom.PerpendicularVector(normalized);
+                Vector2 segmentEnd = Vector2.Lerp(self.tail[segment].lastPos, self.tail[segment].pos, timeStacker);
+                Vector2 direction = (segmentEnd - segmentStart).normalized;
+                Vector2 perpendicular = RWCustom.Custom.PerpendicularVector(direction);
                 // Neighbouring quads overlap by a fifth of the segment length; the root segment
                 // has no overlap.
-                float num43 = Vector2.Distance(vector7, vector6) / 5f;
-                if (num42 == 0)
+                float overlap = Vector2.Distance(segmentEnd, segmentStart) / 5f;
+                if (segment == 0)
                 {
-                    num43 = 0f;
+                    overlap = 0f;
                 }
-                triMesh.MoveVertice(num42 * 4, vector6 - vector8 * num41 * num + normalized * num43 - camPos);
-                triMesh.MoveVertice(num42 * 4 + 1, vector6 + vector8 * num41 * num + normalized * num43 - camPos);
+                triMesh.MoveVertice(segment * 4, segmentStart - perpendicular * radius * radiusFactor + direction * overlap - camPos);
+                triMesh.MoveVertice(segment * 4 + 1, segmentStart + perpendicular * radius * radiusFactor + direction * overlap - camPos);
                 // Every segment except the last gets a quad; the last one ends in a single tip
                 // vertex.
-                if (num42 < self.tail.Length - 1 && num42 * 4 + 3 < triMesh.vertices.Length)
+                if (segment < self.tail.Length - 1 && segment * 4 + 3 < triMesh.vertices.Length)
                 {
-                    triMesh.MoveVertice(num42 * 4 + 2, vector7 - vector8 * self.tail[num42].StretchedRad * num - normalized * num43 - camPos);
-                    triMesh.MoveVertice(num42 * 4 + 3, vector7 + vector8 * self.tail[num42].StretchedRad * num - normalized * num43 - camPos);
+                    triMesh.MoveVertice(segment * 4 + 2, segmentEnd - perpendicular * self.tail[segment].StretchedRad * radiusFactor - direction * overlap - camPos);
+                    triMesh.MoveVertice(segment * 4 + 3, segmentEnd + perpendicular * self.tail[segment].StretchedRad * radiusFactor - direction * overlap - camPos);
                 }
                 else
                 {
-                    triMesh.MoveVertice(num42 * 4 + 2, vector7 - camPos);
+                    triMesh.MoveVertice(segment * 4 + 2, segmentEnd - camPos);
                 }
-                num41 = self.tail[num42].StretchedRad;
-                vector6 = vector7;
+                radius = self.tail[segment].StretchedRad;
+                segmentStart = segmentEnd;
             }
         }
 
